@@ -1045,7 +1045,7 @@ string.Format(
         {
             bool inDesigneView = false;
 
-            WebPartManager manager = WebPartManager;
+            WebPartManager manager = NamingContainer as WebPartManager;
             if (null == manager)
             {
                 manager = WebPartManager.GetCurrentWebPartManager(Page);

@@ -56,7 +56,16 @@ namespace CysaRix.CalendarPro
 
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
         {
-
+            try
+            {
+                if (properties.Feature.DefinitionId.Equals(_guidCalendarProWebPartFeatureId))
+                {
+                    SPWebApplication app = GetCurentWebApplication(properties);
+                    AddAjaxScriptResourceHandlerToWebConfig(app, true);
+                }
+            }
+            catch //Note: Just ignore any exception. 
+            { }
         }
 
         public override void FeatureInstalled(SPFeatureReceiverProperties properties)

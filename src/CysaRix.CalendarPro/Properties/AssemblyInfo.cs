@@ -1,0 +1,3 @@
+using System.Web.UI;
+
+[assembly: WebResource("CysaRix.CalendarPro.Scripts.abcalendarprowebpart.js", "text/javascript")]

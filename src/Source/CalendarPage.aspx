@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="CysaRix.CalendarPro.CalendarProSwitchPage, CysaRix.CalendarPro" %>
