@@ -6,7 +6,7 @@
 <head runat="server">
     <title>Calendar</title>
     <style type="text/css">
-        .ms-cal-grid { border-collapse: collapse; width: 100%; }
+        .ms-cal-grid { border-collapse: collapse; width: 100%; table-layout: fixed; }
         .ms-cal-gempty { border: 1px solid #ccc; height: 1.6em; vertical-align: top; }
         .ms-cal-gempty a { display: block; background: #dde8f5; }
     </style>
