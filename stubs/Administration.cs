@@ -86,9 +86,7 @@ namespace Microsoft.SharePoint.Administration
     {
         public enum SPWebConfigModificationType
         {
-            EnsureChildNode,
-            EnsureAttribute,
-            EnsureSection
+            EnsureChildNode
         }
 
         public string Name { get; set; }

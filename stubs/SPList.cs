@@ -215,7 +215,6 @@ namespace Microsoft.SharePoint
         Text,
         Note,
         Integer,
-        Boolean,
         DateTime,
         AllDayEvent,
         Recurrence,

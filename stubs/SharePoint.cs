@@ -161,7 +161,6 @@ namespace Microsoft.SharePoint
     [Flags]
     public enum SPBasePermissions : ulong
     {
-        EmptyMask = 0,
         AddListItems = 2,
         EditListItems = 4,
         DeleteListItems = 8,

@@ -7,9 +7,9 @@ namespace System.Web.UI.WebControls.WebParts
 {
     public class WebPartManager : Control
     {
-        public static readonly WebPartDisplayMode BrowseDisplayMode = new WebPartDisplayMode("Browse");
-        public static readonly WebPartDisplayMode DesignDisplayMode = new WebPartDisplayMode("Design");
-        public static readonly WebPartDisplayMode EditDisplayMode = new WebPartDisplayMode("Edit");
+        public static readonly WebPartDisplayMode BrowseDisplayMode = new WebPartDisplayMode();
+        public static readonly WebPartDisplayMode DesignDisplayMode = new WebPartDisplayMode();
+        public static readonly WebPartDisplayMode EditDisplayMode = new WebPartDisplayMode();
 
         public WebPartManager()
         {
@@ -60,11 +60,5 @@ namespace System.Web.UI.WebControls.WebParts
 
     public class WebPartDisplayMode
     {
-        public WebPartDisplayMode(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
     }
 }
