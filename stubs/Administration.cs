@@ -37,7 +37,7 @@ namespace Microsoft.SharePoint.Administration
 
         public Collection<SPWebApplication> WebApplications { get; private set; }
 
-        /// <summary>Writes every web application's modifications into its web.config.</summary>
+        /// <summary>Writes every web application's modifications, as its last Update kept them, into its web.config.</summary>
         public void ApplyWebConfigModifications()
         {
             foreach (SPWebApplication app in WebApplications)
@@ -56,6 +56,8 @@ namespace Microsoft.SharePoint.Administration
             WebConfig.LoadXml(c_sWebConfig);
         }
 
+        private List<SPWebConfigModification> persisted = new List<SPWebConfigModification>();
+
         public Collection<SPWebConfigModification> WebConfigModifications { get; private set; }
 
         /// <summary>The web.config as the last ApplyWebConfigModifications wrote it.</summary>
@@ -63,12 +65,13 @@ namespace Microsoft.SharePoint.Administration
 
         public void Update()
         {
+            persisted = new List<SPWebConfigModification>(WebConfigModifications);
         }
 
         internal void ApplyWebConfigModifications()
         {
             WebConfig.LoadXml(c_sWebConfig);
-            foreach (SPWebConfigModification modification in WebConfigModifications)
+            foreach (SPWebConfigModification modification in persisted)
             {
                 XmlNode parent = WebConfig.SelectSingleNode(modification.Path);
                 if (parent.SelectSingleNode(modification.Name) == null)
@@ -81,7 +84,6 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    /// <summary>Two modifications are the same when name, path and owner are.</summary>
     public class SPWebConfigModification
     {
         public enum SPWebConfigModificationType
@@ -95,16 +97,5 @@ namespace Microsoft.SharePoint.Administration
         public string Owner { get; set; }
         public uint Sequence { get; set; }
         public SPWebConfigModificationType Type { get; set; }
-
-        public override bool Equals(object obj)
-        {
-            SPWebConfigModification other = obj as SPWebConfigModification;
-            return other != null && other.Name == Name && other.Path == Path && other.Owner == Owner;
-        }
-
-        public override int GetHashCode()
-        {
-            return (Name + "|" + Path + "|" + Owner).GetHashCode();
-        }
     }
 }

@@ -1,6 +1,9 @@
-// Stand-in for Microsoft.SharePoint.Utilities: date parsing and ISO 8601 dates. See README.
+// Stand-in for Microsoft.SharePoint.Utilities: date parsing, ISO 8601 dates and the form digest
+// check. See README.
 using System;
 using System.Globalization;
+using System.Web;
+using Microsoft.SharePoint.WebControls;
 
 namespace Microsoft.SharePoint.Utilities
 {
@@ -27,6 +30,12 @@ namespace Microsoft.SharePoint.Utilities
         public static string CreateISO8601DateTimeFromSystemDateTime(DateTime date)
         {
             return date.ToString(@"yyyy-MM-dd\THH:mm:ss\Z", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>True when the request posts the digest that a FormDigest control wrote.</summary>
+        public static bool ValidateFormDigest()
+        {
+            return HttpContext.Current.Request.Form[FormDigest.FieldName] == FormDigest.Digest;
         }
     }
 }

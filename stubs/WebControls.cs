@@ -1,5 +1,6 @@
-// Stand-in for Microsoft.SharePoint.WebControls: the layouts page base, the context web and the
-// calendar controls, which render the plain grid of the calendar view. See README.
+// Stand-in for Microsoft.SharePoint.WebControls: the layouts page base, the context web, the
+// form digest and the calendar controls, which render the plain grid of the calendar view.
+// See README.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,6 +15,22 @@ namespace Microsoft.SharePoint.WebControls
 {
     public class LayoutsPageBase : Page
     {
+    }
+
+    /// <summary>Writes the form digest, one random value a process, for SPUtility.ValidateFormDigest.</summary>
+    public class FormDigest : Control
+    {
+        internal const string FieldName = "__REQUESTDIGEST";
+        internal static readonly string Digest = Guid.NewGuid().ToString("N");
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.AddAttribute(HtmlTextWriterAttribute.Type, "hidden");
+            writer.AddAttribute(HtmlTextWriterAttribute.Name, FieldName);
+            writer.AddAttribute(HtmlTextWriterAttribute.Value, Digest);
+            writer.RenderBeginTag(HtmlTextWriterTag.Input);
+            writer.RenderEndTag();
+        }
     }
 
     public static class SPControl

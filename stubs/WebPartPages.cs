@@ -1,6 +1,7 @@
 // Stand-in for Microsoft.SharePoint.WebPartPages: the list view web part and the web part pages'
 // manager, which keeps each page's web parts (type, ID, closed, personalizable values) in
-// memory and hands out a fresh instance of each. See README.
+// memory. Each manager hands out one instance of each; its WebParts follow its adds and
+// deletes. See README.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -58,6 +59,7 @@ namespace Microsoft.SharePoint.WebPartPages
         private readonly List<Record> records;
         private readonly Dictionary<WebPart, Record> placed =
             new Dictionary<WebPart, Record>();
+        private List<WebPart> parts;
 
         internal SPLimitedWebPartManager(List<Record> records)
         {
@@ -68,7 +70,9 @@ namespace Microsoft.SharePoint.WebPartPages
         {
             get
             {
-                List<WebPart> parts = new List<WebPart>();
+                if (parts != null)
+                    return new SPLimitedWebPartCollection(parts);
+                parts = new List<WebPart>();
                 foreach (Record record in records)
                 {
                     WebPart part = (WebPart)Activator.CreateInstance(record.Type);
@@ -89,6 +93,7 @@ namespace Microsoft.SharePoint.WebPartPages
             webPart.ID = record.Id;
             records.Add(record);
             placed[webPart] = record;
+            parts?.Add(webPart);
             SaveChanges(webPart);
         }
 
@@ -104,6 +109,7 @@ namespace Microsoft.SharePoint.WebPartPages
         public void DeleteWebPart(WebPart webPart)
         {
             records.Remove(placed[webPart]);
+            parts?.Remove(webPart);
         }
 
         public void OpenWebPart(WebPart webPart)

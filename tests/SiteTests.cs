@@ -45,10 +45,12 @@ namespace CysaRix.CalendarPro.Tests
             return host.Send(c_sCalendarPage, query, null, null);
         }
 
-        protected Response Switch(string action)
+        /// <summary>Posts the action with the calendar page's form digest, or, unposted, requests it by a link.</summary>
+        protected Response Switch(string action, bool post = true)
         {
+            string digest = post ? "__REQUESTDIGEST=" + Find(Get("").Body, "name=\"__REQUESTDIGEST\" value=\"([^\"]*)\"") : null;
             return host.Send("/_layouts/CalendarPage.aspx", "action=" + action + "&ListId=" + host.Run(() => ExampleSite.Calendar.ID.ToString()),
-                null, "http://localhost" + c_sCalendarPage + "?CalendarPeriod=week");
+                digest, "http://localhost" + c_sCalendarPage + "?CalendarPeriod=week");
         }
 
         /// <summary>Posts the argument to the web part from the page, as __doPostBack does.</summary>

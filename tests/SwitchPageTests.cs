@@ -11,6 +11,9 @@ namespace CysaRix.CalendarPro.Tests
         [Fact]
         public void EnablePutsOneSetUpWebPartOnTheCalendarPageAndRedirectsBack()
         {
+            Switch("enable", false);
+            Assert.Equal("", host.Run(Parts));
+
             Response response = Switch("enable");
             Switch("enable");
 
@@ -30,6 +33,7 @@ namespace CysaRix.CalendarPro.Tests
                 manager.AddWebPart(closed, "Main", 0);
                 manager.CloseWebPart(closed);
                 manager.AddWebPart(new CalendarProWebPart(), "Main", 1);
+                manager.AddWebPart(new CalendarProWebPart(), "Main", 2);
                 return 0;
             });
 
@@ -42,6 +46,7 @@ namespace CysaRix.CalendarPro.Tests
         public void DisableDeletesTheWebPartAndRedirectsBack()
         {
             Switch("enable");
+            host.Run(() => { Manager().AddWebPart(new CalendarProWebPart(), "Main", 1); return 0; });
             Response response = Switch("disable");
 
             Assert.Equal(302, response.Status);

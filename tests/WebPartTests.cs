@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Web.UI;
+using CysaRix.CalendarPro.Common;
 using CysaRix.CalendarPro.Example;
 using Microsoft.SharePoint;
 using Xunit;
@@ -40,6 +43,17 @@ namespace CysaRix.CalendarPro.Tests
                 + "\"firstDate\":\"\\/Date(" + ms + ")\\/\",\"items\":{\"1\":{\"Title\":\"Team meeting\"},\"2\":{\"Title\":\"Company holiday\"},"
                 + "\"3\":{\"Title\":\"Weekly review\"}},", page);
             Assert.Contains("\"viewType\":\"month\"", page);
+        }
+
+        [Fact]
+        public void CssIsWrittenAsItIs()
+        {
+            Page page = new Page();
+            new WebResourceManager(page).RegisterCssString(page, "td > a { font-family: \"Segoe UI\"; }");
+            StringWriter css = new StringWriter();
+            page.Controls[0].RenderControl(new HtmlTextWriter(css));
+
+            Assert.Contains("td > a { font-family: \"Segoe UI\"; }", css.ToString());
         }
 
         [Fact]

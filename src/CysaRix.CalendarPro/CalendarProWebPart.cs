@@ -879,7 +879,7 @@ string.Format(
                     // draw event only if date overlaps (formula take care on that internally)
                     if (Math.Max(first.Ticks, dtStartDate.Ticks) <= Math.Min(last.Ticks, dtEndDate.Ticks))
                     {
-                        itemsData.Add(item.ID.ToString(), BuildItemData(item));
+                        itemsData[item.ID.ToString()] = BuildItemData(item);
                     }
                 }
             }

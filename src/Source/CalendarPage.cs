@@ -2,13 +2,16 @@ using System;
 using System.Web;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 
 namespace CysaRix.CalendarPro {
     [CLSCompliant(false)]
     public class CalendarProSwitchPage : LayoutsPageBase {
         protected void Page_Load(object sender, EventArgs e) {
-            SwitchCalendarPro();
+            // switch only on a request that posts this site's form digest
+            if (SPUtility.ValidateFormDigest())
+                SwitchCalendarPro();
 
             // redirect to referring page
             string path = Request.UrlReferrer.AbsoluteUri;
@@ -32,7 +35,9 @@ namespace CysaRix.CalendarPro {
         private void EnableCalendar(bool disable) {
             // parse target list
             Guid listId = new Guid(Request.QueryString["ListId"]);
-            using (SPWeb web = SPControl.GetContextWeb(HttpContext.Current)) {
+            // the context web belongs to the request: it is not disposed here
+            SPWeb web = SPControl.GetContextWeb(HttpContext.Current);
+            {
                 bool unsafeFlag = web.AllowUnsafeUpdates;
                 try {
                     web.AllowUnsafeUpdates = true;
@@ -54,12 +59,14 @@ namespace CysaRix.CalendarPro {
                                 if (wp is CalendarProWebPart) {
                                     if (disable) {
                                         wpm.DeleteWebPart(wp);
+                                        i--;
                                         continue;
                                     }
 
                                     // fix existing one(s)
                                     if (enhFound) {
                                         wpm.DeleteWebPart(wp);
+                                        i--;
                                         continue;
                                     }
 

@@ -1,6 +1,7 @@
 <%@ Page Language="C#" Inherits="CysaRix.CalendarPro.Example.CalendarViewPage" %>
 <%@ Register TagPrefix="WebParts" Namespace="System.Web.UI.WebControls.WebParts" Assembly="Microsoft.SharePoint" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
+<%@ Register TagPrefix="SPControls" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -12,6 +13,11 @@
     </style>
 </head>
 <body>
+    <form method="post">
+        <SPControls:FormDigest runat="server" />
+        <button formaction="/_layouts/CalendarPage.aspx?action=enable&amp;ListId=<%= ListId %>">Enable CalendarPro</button>
+        <button formaction="/_layouts/CalendarPage.aspx?action=disable&amp;ListId=<%= ListId %>">Disable CalendarPro</button>
+    </form>
     <form id="Form" runat="server">
         <WebParts:WebPartManager ID="Manager" runat="server" />
         <asp:ScriptManager ID="ScriptManager" runat="server" />
@@ -19,9 +25,7 @@
             <a href="?CalendarPeriod=month&amp;CalendarDate=<%= CalendarDate %>">Month</a> |
             <a href="?CalendarPeriod=week&amp;CalendarDate=<%= CalendarDate %>">Week</a> |
             <a href="?CalendarPeriod=day&amp;CalendarDate=<%= CalendarDate %>">Day</a> |
-            <a href="?DisplayMode=Design">Edit mode</a> |
-            <a href="/_layouts/CalendarPage.aspx?action=enable&amp;ListId=<%= ListId %>">Enable CalendarPro</a> |
-            <a href="/_layouts/CalendarPage.aspx?action=disable&amp;ListId=<%= ListId %>">Disable CalendarPro</a>
+            <a href="?DisplayMode=Design">Edit mode</a>
         </p>
         <asp:PlaceHolder ID="CalendarZone" runat="server">
             <SharePoint:ListViewWebPart ID="CalendarWebPart" runat="server" ViewType="Recurrence" />

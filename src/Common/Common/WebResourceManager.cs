@@ -48,7 +48,7 @@ namespace CysaRix.CalendarPro.Common {
             Control head = ctrl.Page.Header != null ? ctrl.Page.Header : ctrl;
             HtmlGenericControl styleTag = new HtmlGenericControl("style");
             styleTag.Attributes["type"] = "text/css";
-            styleTag.InnerText = cssText;
+            styleTag.InnerHtml = cssText;
             head.Controls.Add(styleTag);
         }
 

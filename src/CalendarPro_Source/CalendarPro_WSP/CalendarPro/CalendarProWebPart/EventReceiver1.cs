@@ -98,17 +98,21 @@ namespace CysaRix.CalendarPro
             modification.Sequence = 0;
             modification.Type = SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode;
             bool modificationNeeded = false;
+            SPWebConfigModification existing = null;
+            foreach (SPWebConfigModification mod in app.WebConfigModifications)
+                if (mod.Name == modification.Name && mod.Path == modification.Path && mod.Owner == modification.Owner)
+                    existing = mod;
             if (removeMod)
             {
-                if (app.WebConfigModifications.Contains(modification))
+                if (existing != null)
                 {
-                    app.WebConfigModifications.Remove(modification);
+                    app.WebConfigModifications.Remove(existing);
                     modificationNeeded = true;
                 }
             }
             else
             {
-                if (!app.WebConfigModifications.Contains(modification))
+                if (existing == null)
                 {
                     app.WebConfigModifications.Add(modification);
                     modificationNeeded = true;
@@ -116,8 +120,8 @@ namespace CysaRix.CalendarPro
             }
             if (modificationNeeded)
             {
-                SPFarm.Local.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
                 app.Update();
+                SPFarm.Local.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
             }
         }
     }
