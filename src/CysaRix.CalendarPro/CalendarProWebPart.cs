@@ -22,17 +22,17 @@ namespace CysaRix.CalendarPro
     public class CalendarProWebPart : System.Web.UI.WebControls.WebParts.WebPart, IPostBackEventHandler
     {
         // custom fields
-        private static readonly Guid _quidField_EventType = new Guid("5d1d4e76-091a-4e03-ae83-6a59847731c0");
-        private static readonly Guid _quidField_MasterSeriesItemID = new Guid("9b2bed84-7769-40e3-9b1d-7954a4053834");
-        private static readonly Guid _quidField_RecurrenceID = new Guid("dfcc8fff-7c4c-45d6-94ed-14ce0719efef");
-        private static readonly Guid _quidField_RecurrenceData = new Guid("d12572d0-0a1e-4438-89b5-4d0430be7603");
+        private static readonly Guid _guidField_EventType = new Guid("5d1d4e76-091a-4e03-ae83-6a59847731c0");
+        private static readonly Guid _guidField_MasterSeriesItemID = new Guid("9b2bed84-7769-40e3-9b1d-7954a4053834");
+        private static readonly Guid _guidField_RecurrenceID = new Guid("dfcc8fff-7c4c-45d6-94ed-14ce0719efef");
+        private static readonly Guid _guidField_RecurrenceData = new Guid("d12572d0-0a1e-4438-89b5-4d0430be7603");
 
         // private members
         private SPList _list = null;
         private SPView _view = null;
 
         // view permanent fields...
-        private string _stardDateFieldName = "";
+        private string _startDateFieldName = "";
         private string _endDateFieldName = "";
 
         private string _titleMonthFieldName = "";
@@ -172,7 +172,7 @@ namespace CysaRix.CalendarPro
 
         #endregion
 
-        #region Evnets handling
+        #region Events handling
 
         protected override void OnInit(EventArgs e)
         {
@@ -205,13 +205,13 @@ namespace CysaRix.CalendarPro
             OpenWebListView(delegate()
             {
                 // require dependent scripts
-                WebResourceManager scriptManager1 = new WebResourceManager(this);
-                scriptManager1.RegisterCommonScriptSet(scriptManager1.DefaultScriptResources
+                WebResourceManager resourceManager = new WebResourceManager(this);
+                resourceManager.RegisterCommonScriptSet(resourceManager.DefaultScriptResources
                     | EResourceScript.MoveManager
                     );
 
                 // register web part specific scripts
-                scriptManager1.RegisterScriptResource("CysaRix.CalendarPro.Scripts.abcalendarprowebpart.js", typeof(CalendarProWebPart));
+                resourceManager.RegisterScriptResource("CysaRix.CalendarPro.Scripts.abcalendarprowebpart.js", typeof(CalendarProWebPart));
 
                 // kick Javascript
                 // 1. control and indicate that we want to post back with parameters at the time we are ready
@@ -262,7 +262,7 @@ namespace CysaRix.CalendarPro
                     string startupScript = sd.GetScript();
                     ScriptManager.RegisterStartupScript(this, this.GetType(), UniqueID + "startup", startupScript, true);
 
-                    scriptManager1.RegisterCssString(this,
+                    resourceManager.RegisterCssString(this,
                         "\r\n.calendarResizeBorder\r\n{\r\nvisibility: hidden;\r\n}\r\n.ms-cal-gempty .calendarResizeBorder\r\n{\r\nvisibility: visible;\r\n}\r\n.contEventEditing img\r\n{\r\n    display: none;\r\n}");
                 }
             });
@@ -322,13 +322,13 @@ namespace CysaRix.CalendarPro
                     }
                     string title = eventArgument.Substring(offset);
 
-                    DateTime date1 = allDayEvent ? eventDate.Date : eventDate;
-                    DateTime date2 = allDayEvent ? eventDate.Date.AddDays(1).AddMinutes(-1) : eventDate.AddMinutes(30);
+                    DateTime startDate = allDayEvent ? eventDate.Date : eventDate;
+                    DateTime endDate = allDayEvent ? eventDate.Date.AddDays(1).AddMinutes(-1) : eventDate.AddMinutes(30);
 
                     item[FieldTitle.Id] = title;
                     SetAllDayValue(item, allDayEvent);
-                    item[FieldStartDate.Id] = date1;
-                    item[FieldEndDate.Id] = date2;
+                    item[FieldStartDate.Id] = startDate;
+                    item[FieldEndDate.Id] = endDate;
                     item.Update();
                     return;
                 }
@@ -394,11 +394,11 @@ string.Format(
                                         // loop and find the master occurence
                                         for (int i = 0; i < lic.Count; i++)
                                         {
-                                            SPListItem it1 = lic[i];
-                                            object vRecurrenceId = it1[_quidField_RecurrenceID];
+                                            SPListItem candidate = lic[i];
+                                            object vRecurrenceId = candidate[_guidField_RecurrenceID];
                                             if (vRecurrenceId != null && dtRecurrence.Date.Ticks == ((DateTime)vRecurrenceId).Date.Ticks)
                                             {
-                                                itemCurrent = it1;
+                                                itemCurrent = candidate;
                                                 break;
                                             }
                                         }
@@ -541,7 +541,7 @@ string.Format(
                             if (itemExceptionOccurence)
                             {
                                 itemCurrent[FieldTitle.Id] = SPResource.GetString("TitlePrefixForDeletedException") + (string)itemCurrent[FieldTitle.Id];
-                                itemCurrent[_quidField_EventType] = 3;       // delete occurrence type
+                                itemCurrent[_guidField_EventType] = 3;       // delete occurrence type
                                 itemCurrent.Update();
                             }
                             else
@@ -613,15 +613,15 @@ string.Format(
             }
 
             // update fields
-            item[_quidField_RecurrenceData] = "Exception to Recurring Event";
-            item[_quidField_MasterSeriesItemID] = itemRecurrence.ID;
-            item[_quidField_EventType] = 4;        // exception type
+            item[_guidField_RecurrenceData] = "Exception to Recurring Event";
+            item[_guidField_MasterSeriesItemID] = itemRecurrence.ID;
+            item[_guidField_EventType] = 4;        // exception type
 
             string id2 = itemRecurrence.RecurrenceID.Substring(itemRecurrence.RecurrenceID.LastIndexOf('.') + 1);
             DateTime dtRecurrence = SPUtility.CreateDateTimeFromISO8601DateTimeString(id2);
 
             // localize
-            item[_quidField_RecurrenceID] = SPContext.Current.RegionalSettings.TimeZone.UTCToLocalTime(dtRecurrence);
+            item[_guidField_RecurrenceID] = SPContext.Current.RegionalSettings.TimeZone.UTCToLocalTime(dtRecurrence);
 
             return item;
         }
@@ -813,7 +813,7 @@ string.Format(
             where T : Control
         {
             // search for SPCalendarView inside of this web part
-            T wpcv = default(T);
+            T found = default(T);
 
             if (ctrlPar != null)
             {
@@ -824,12 +824,12 @@ string.Format(
                     T tResult = wpctrls[i] as T;
                     if (tResult != null)
                     {
-                        wpcv = tResult;
+                        found = tResult;
                         break;
                     }
                 }
             }
-            return wpcv;
+            return found;
         }
 
         private ScriptManager ScriptManager
@@ -1043,7 +1043,7 @@ string.Format(
 
         internal bool IsInDesignView()
         {
-            bool inDesigneView = false;
+            bool inDesignView = false;
 
             WebPartManager manager = NamingContainer as WebPartManager;
             if (null == manager)
@@ -1054,9 +1054,9 @@ string.Format(
             if (manager != null)
             {
                 WebPartDisplayMode displayMode = manager.DisplayMode;
-                inDesigneView = displayMode == (WebPartManager.DesignDisplayMode) || displayMode == (WebPartManager.EditDisplayMode);
+                inDesignView = displayMode == (WebPartManager.DesignDisplayMode) || displayMode == (WebPartManager.EditDisplayMode);
             }
-            return inDesigneView;
+            return inDesignView;
         }
 
         /// <summary>
@@ -1100,7 +1100,7 @@ string.Format(
         {
             get
             {
-                return GetFieldByInternalName(_stardDateFieldName, "EventDate");
+                return GetFieldByInternalName(_startDateFieldName, "EventDate");
             }
         }
 
@@ -1120,7 +1120,7 @@ string.Format(
         /// </summary>
         private void ResetFieldNames()
         {
-            _stardDateFieldName = "";
+            _startDateFieldName = "";
             _endDateFieldName = "";
 
             _titleMonthFieldName = "";
@@ -1136,7 +1136,7 @@ string.Format(
             ResetFieldNames();
 
             SPViewFieldCollection fields = View.ViewFields;
-            _stardDateFieldName = fields.Count > 1 ? fields[0] : "";
+            _startDateFieldName = fields.Count > 1 ? fields[0] : "";
             _endDateFieldName = fields.Count > 2 ? fields[1] : "";
 
             // now view data

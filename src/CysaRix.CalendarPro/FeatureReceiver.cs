@@ -29,7 +29,7 @@ namespace CysaRix.CalendarPro
 
                 if (featureId.Equals(_guidCalendarProWebPartFeatureId))
                 {
-                    SPWebApplication app = GetCurentWebApplication(properties);
+                    SPWebApplication app = GetCurrentWebApplication(properties);
                     AddAjaxScriptResourceHandlerToWebConfig(app, false);
                 }
             }
@@ -60,7 +60,7 @@ namespace CysaRix.CalendarPro
             {
                 if (properties.Feature.DefinitionId.Equals(_guidCalendarProWebPartFeatureId))
                 {
-                    SPWebApplication app = GetCurentWebApplication(properties);
+                    SPWebApplication app = GetCurrentWebApplication(properties);
                     AddAjaxScriptResourceHandlerToWebConfig(app, true);
                 }
             }
@@ -78,7 +78,7 @@ namespace CysaRix.CalendarPro
 
         #endregion
 
-        private SPWebApplication GetCurentWebApplication(SPFeatureReceiverProperties properties)
+        private SPWebApplication GetCurrentWebApplication(SPFeatureReceiverProperties properties)
         {
              SPSite site = properties.Feature.Parent as SPSite;
              SPWebApplication app = site.WebApplication;
