@@ -19,7 +19,7 @@ namespace CysaRix.CalendarPro {
         }
 
         private void SwitchCalendarPro() {
-            string action = Request.QueryString["action"].ToString();
+            string action = Request.QueryString["action"];
 
             switch (action.ToLower()) {
                 case "enable":

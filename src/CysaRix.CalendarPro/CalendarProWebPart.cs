@@ -768,9 +768,7 @@ string.Format(
             ListViewWebPart lvp = GetCalendarWebPart();
 
             // search for SPCalendarView inside of this web part
-            SPCalendarView calView = GetChildControlByType<SPCalendarView>(lvp);
-
-            return calView;
+            return GetChildControlByType<SPCalendarView>(lvp);
         }
 
         /// <summary>
@@ -783,9 +781,7 @@ string.Format(
             SPCalendarView calView = GetSPCalendarView();
 
             // search for SPCalendarContainer inside of this web part
-            SPCalendarContainer cc = GetChildControlByType<SPCalendarContainer>(calView);
-
-            return cc;
+            return GetChildControlByType<SPCalendarContainer>(calView);
         }
 
         /// <summary>
@@ -795,12 +791,10 @@ string.Format(
         private SPCalendarBase GetSPCalendarBase()
         {
             // Get calendar web part
-            SPCalendarContainer calView = GetSPCalendarContainer();
+            SPCalendarContainer container = GetSPCalendarContainer();
 
             // search for SPCalendarView inside of this web part
-            SPCalendarBase calendar = GetChildControlByType<SPCalendarBase>(calView);
-
-            return calendar;
+            return GetChildControlByType<SPCalendarBase>(container);
         }
 
         /// <summary>
@@ -1054,7 +1048,7 @@ string.Format(
             if (manager != null)
             {
                 WebPartDisplayMode displayMode = manager.DisplayMode;
-                inDesignView = displayMode == (WebPartManager.DesignDisplayMode) || displayMode == (WebPartManager.EditDisplayMode);
+                inDesignView = displayMode == WebPartManager.DesignDisplayMode || displayMode == WebPartManager.EditDisplayMode;
             }
             return inDesignView;
         }
@@ -1066,8 +1060,7 @@ string.Format(
         {
             get
             {
-                SPField field = GetFieldByInternalName("fAllDayEvent");
-                return field;
+                return GetFieldByInternalName("fAllDayEvent");
             }
         }
 

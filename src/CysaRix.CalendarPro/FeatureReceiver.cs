@@ -81,8 +81,7 @@ namespace CysaRix.CalendarPro
         private SPWebApplication GetCurrentWebApplication(SPFeatureReceiverProperties properties)
         {
              SPSite site = properties.Feature.Parent as SPSite;
-             SPWebApplication app = site.WebApplication;
-             return app;
+             return site.WebApplication;
         }
 
         private void AddAjaxScriptResourceHandlerToWebConfig(SPWebApplication app, bool removeMod)

@@ -11,8 +11,7 @@ namespace CysaRix.CalendarPro.Common {
         /// </summary>
         public static T GetViewStateValue<T>(StateBag viewstate, string key, T valueDefault) {
             object val = viewstate[key];
-            T retVal = (val == null ? valueDefault : (T)val);
-            return retVal;
+            return val == null ? valueDefault : (T)val;
         }
 
         /// <summary>
