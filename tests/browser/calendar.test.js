@@ -1,4 +1,4 @@
-// J15 in chromium: dragging an event and double-clicking a slot post back and change the grid.
+// The client in chromium: dragging an event and double-clicking a slot post back and change the grid.
 const test = require('node:test');
 const assert = require('node:assert');
 const { spawn } = require('node:child_process');
